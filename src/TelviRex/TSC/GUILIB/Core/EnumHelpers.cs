@@ -1,0 +1,16 @@
+using System;
+using System.Linq;
+
+namespace BraroLin.TSC
+{
+	public static class EnumHelpers
+	{
+		// метод проверяет валидность значения
+		public static bool IsValid(this Enum value)
+		{
+			var values = Enum.GetValues(value.GetType()).Cast<dynamic>();
+			bool result = (values.Aggregate((e1, e2) => e1 | e2) & value) == value;
+			return result;
+		}
+	}
+}
