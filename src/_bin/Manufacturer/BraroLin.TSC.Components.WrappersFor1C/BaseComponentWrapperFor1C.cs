@@ -84,7 +84,7 @@ namespace BraroLin.TSC.Components.WrappersFor1C
 		/// <summary>
 		/// Очистить текущее внутреннее состояние.
 		/// </summary>
-		[Log(AttributeExclude = true)]
+		[LogMethodBoundary(AttributeExclude = true)]
 		protected void ClearInternalState()
 		{
 			_currentInternalState = State.Ok;
@@ -94,7 +94,7 @@ namespace BraroLin.TSC.Components.WrappersFor1C
 		/// Создание объекта внутреннего класса.
 		/// </summary>
 		/// <returns>Объект внутреннего класса оборудования.</returns>
-		[Log(AttributeExclude = true)]
+		[LogMethodBoundary(AttributeExclude = true)]
 		private TComponent GetTargetInstance()
 		{
 			return new TComponent();
@@ -105,7 +105,7 @@ namespace BraroLin.TSC.Components.WrappersFor1C
 		/// </summary>
 		/// <param name="methodName">Имя метода.</param>
 		/// <param name="ex">Экземпляр исключения.</param>
-		[Log(AttributeExclude = true)]
+		[LogMethodBoundary(AttributeExclude = true)]
 		protected void LogException(string methodName, Exception ex)
 		{
 			if (Singleton<LoggingService>.Instance.Log.IsFatalEnabled)
@@ -134,7 +134,7 @@ namespace BraroLin.TSC.Components.WrappersFor1C
 		/// Освобождение ресурсов (закрытие драйвера), если завершение работы с прослойкой не выполнялось.
 		/// </summary>
 		/// <param name="disposing">Признак того, что метод вызван пользователем, а не GC.</param>
-		[Log(AttributeExclude = true)]
+		[LogMethodBoundary(AttributeExclude = true)]
 		protected virtual void Dispose(bool disposing)
 		{
 			if (!disposed)

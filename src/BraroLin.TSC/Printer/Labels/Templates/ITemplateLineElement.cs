@@ -1,0 +1,9 @@
+namespace BraroLin.TSC.Printer.Labels.Templates
+{
+    /// <summary>
+    /// Элемент линии шаблона
+    /// </summary>
+    public interface ITemplateLineElement
+    {
+    }
+}
