@@ -45,17 +45,17 @@ namespace BraroLin.TSC.Tests
         [Fact]
         public void GetLabelsPackageRejectsMalformedXmlAndXmlAgainstTheSchema()
         {
-            Assert.Equal(ErrorCode.XmlInvalid, StandInPrinter.ErrorOf(() => LabelPrinter.GetLabelsPackage("<Data><Labels>")));
-            Assert.Equal(ErrorCode.XmlInvalid, StandInPrinter.ErrorOf(() => LabelPrinter.GetLabelsPackage("<Data><Labels><Label /></Labels></Data>")));
+            Assert.Equal(ErrorCode.XmlInvalid, StateErrors.Of(() => LabelPrinter.GetLabelsPackage("<Data><Labels>")));
+            Assert.Equal(ErrorCode.XmlInvalid, StateErrors.Of(() => LabelPrinter.GetLabelsPackage("<Data><Labels><Label /></Labels></Data>")));
         }
 
         [Fact]
         public void CreateRejectsFormattingOrientationStaticFieldsWithoutValueUserDataAndLinearBarcodesWithoutHeight()
         {
-            Assert.Equal(ErrorCode.FormattingInvalid, StandInPrinter.ErrorOf(() => Template("<Formatting Width=\"40\" Height=\"58\" Orientation=\"90\" />")));
-            Assert.Equal(ErrorCode.FormattingInvalid, StandInPrinter.ErrorOf(() => Template("<Formatting Width=\"40\" Height=\"58\"><Text FieldName=\"A\" Static=\"true\" /></Formatting>")));
-            Assert.Equal(ErrorCode.FormattingInvalid, StandInPrinter.ErrorOf(() => Template("<Formatting Width=\"40\" Height=\"58\"><UserData FieldName=\"A\" /></Formatting>")));
-            Assert.Equal(ErrorCode.FormattingInvalid, StandInPrinter.ErrorOf(() => Template("<Formatting Width=\"40\" Height=\"58\"><Barcode FieldName=\"A\" Type=\"Code128\" /></Formatting>")));
+            Assert.Equal(ErrorCode.FormattingInvalid, StateErrors.Of(() => Template("<Formatting Width=\"40\" Height=\"58\" Orientation=\"90\" />")));
+            Assert.Equal(ErrorCode.FormattingInvalid, StateErrors.Of(() => Template("<Formatting Width=\"40\" Height=\"58\"><Text FieldName=\"A\" Static=\"true\" /></Formatting>")));
+            Assert.Equal(ErrorCode.FormattingInvalid, StateErrors.Of(() => Template("<Formatting Width=\"40\" Height=\"58\"><UserData FieldName=\"A\" /></Formatting>")));
+            Assert.Equal(ErrorCode.FormattingInvalid, StateErrors.Of(() => Template("<Formatting Width=\"40\" Height=\"58\"><Barcode FieldName=\"A\" Type=\"Code128\" /></Formatting>")));
         }
 
         [Fact]
@@ -88,7 +88,7 @@ namespace BraroLin.TSC.Tests
             var data = TsplHelper.GetImageData(203, image, png);
             Assert.StartsWith("8,8,4,32,0,", data);
             Assert.Equal("8,8,4,32,0,".Length + 4 * 32, data.Length);
-            Assert.Equal(ErrorCode.ImageInvalid, StandInPrinter.ErrorOf(() => TsplHelper.GetImageData(203, image, "not an image")));
+            Assert.Equal(ErrorCode.ImageInvalid, StateErrors.Of(() => TsplHelper.GetImageData(203, image, "not an image")));
         }
     }
 }

@@ -33,8 +33,11 @@ namespace BraroLin.TSC.Tests
             _process.WaitForExit();
             File.Delete("COM1");
         }
+    }
 
-        public static ErrorCode ErrorOf(Action action)
+    public static class StateErrors
+    {
+        public static ErrorCode Of(Action action)
         {
             return Assert.Throws<StateException>(action).State.ErrorCode;
         }
