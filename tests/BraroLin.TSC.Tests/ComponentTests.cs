@@ -1,6 +1,11 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using BraroLin.TSC.Components.WrappersFor1C;
 using BraroLin.TSC.Printer;
@@ -96,6 +101,44 @@ namespace BraroLin.TSC.Tests
                 Assert.True(component.SetParameter("PortNumber", 7));
                 Assert.Equal(new object[] { false, "" }, component.Open());
                 AssertLastError(component, ErrorCode.CommunicationError);
+            }
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        private static string LinkTarget(string path)
+        {
+            var buffer = new byte[256];
+            var length = readlink(path, buffer, buffer.Length);
+            return length > 0 ? Encoding.ASCII.GetString(buffer, 0, length) : null;
+        }
+
+        [Fact]
+        public void OpenClosesThePortAgainWhenThePrinterTakesNoData()
+        {
+            // COM2: a pty whose output is stopped (as after XOFF), so the first write to the opened port fails.
+            File.Delete("COM2");
+            const string stoppedPty = "import os,pty,sys,termios\nm,s=pty.openpty()\ntermios.tcflow(s,termios.TCOOFF)\n" +
+                "os.symlink(os.ttyname(s),'COM2')\nsys.stdin.read()";
+            using (var pty = Process.Start(new ProcessStartInfo("python3", "-c \"" + stoppedPty + "\"") { UseShellExecute = false, RedirectStandardInput = true }))
+            using (var component = new LabelPrinterComponentWrapperFor1C())
+            {
+                for (var i = 0; i < 100 && !File.Exists("COM2"); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                var device = LinkTarget("COM2");
+
+                component.SetParameter("PortNumber", 2);
+                component.SetParameter("BaudRate", 115200);
+                Assert.Equal(new object[] { false, "" }, component.Open());
+                AssertLastError(component, ErrorCode.CommunicationError);
+                Assert.DoesNotContain(device, Directory.GetFiles("/proc/self/fd").Select(LinkTarget));
+
+                pty.StandardInput.Close();
+                pty.WaitForExit();
+                File.Delete("COM2");
             }
         }
 

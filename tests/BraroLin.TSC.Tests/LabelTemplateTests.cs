@@ -89,6 +89,11 @@ namespace BraroLin.TSC.Tests
             Assert.StartsWith("8,8,4,32,0,", data);
             Assert.Equal("8,8,4,32,0,".Length + 4 * 32, data.Length);
             Assert.Equal(ErrorCode.ImageInvalid, StateErrors.Of(() => TsplHelper.GetImageData(203, image, "not an image")));
+
+            // Landscape (wider than high): x runs back from the label's height less the turned image, y from Left.
+            var turned = Package("<Formatting Width=\"58\" Height=\"40\"><Image FieldName=\"Logo\" Left=\"1\" Top=\"1\" Width=\"4\" Height=\"4\" /></Formatting>")
+                .GetFormatting().GetFormattingRecords().OfType<ImageFormattingRecord>().Single();
+            Assert.StartsWith("280,8,4,32,0,", TsplHelper.GetImageData(203, turned, png));
         }
     }
 }

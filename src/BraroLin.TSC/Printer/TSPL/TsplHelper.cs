@@ -277,8 +277,8 @@ namespace BraroLin.TSC.Printer.TSPL
 
 			StringBuilder sb = new StringBuilder();
 
-			UInt16 x = Mm2Dots(dpi, fr.Left);
-			UInt16 y = Mm2Dots(dpi, fr.Top);
+			UInt16 x = GetX4Image(dpi, bmpData, fr);
+			UInt16 y = GetY4Image(dpi, bmpData, fr);
 			UInt16 width = (UInt16)(bmpData.Width);
 			UInt16 height = (UInt16)(bmpData.Height);
 

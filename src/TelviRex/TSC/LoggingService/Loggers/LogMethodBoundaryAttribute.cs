@@ -103,7 +103,7 @@ namespace BraroLin.TSC.Logging
         public sealed override void OnException(MethodExecutionArgs args)
         {
             args.MethodExecutionTag = args.Exception;
-            if (Singleton<LoggingService>.Instance.Log.IsEnabled(LogLevel.FromString(LogLevelString)))
+            if (!args.Exception.Data.Contains(Exceptions.Utils.WasLoggedKey) && Singleton<LoggingService>.Instance.Log.IsEnabled(LogLevel.FromString(LogLevelString)))
             {
                 var info = new LogEventInfo(LogLevel.FromString(LogLevelString), Singleton<LoggingService>.Instance.Log.Name, System.Globalization.CultureInfo.CurrentCulture,
                     "!!! Метод {0}.{1} выбросил исключение.", new object[] { args.Method.DeclaringType.Name, args.Method.Name }, args.Exception);

@@ -56,7 +56,16 @@ namespace BraroLin.TSC.Printer
         public LabelPrinter(ConnectionSettings connectionSettings)
         {
             _connectionSettings = connectionSettings;
-            InitCommunication(true);
+            try
+            {
+                InitCommunication(true);
+            }
+            catch
+            {
+                // Объект не будет создан: порт, открытый до ошибки, закрывается здесь.
+                CloseCommunication();
+                throw;
+            }
         }
 
         void ILabelPrinter.Initialize()
