@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using BraroLin.TSC.Components.WrappersFor1C;
 using BraroLin.TSC.Printer;
@@ -124,10 +123,7 @@ namespace BraroLin.TSC.Tests
             using (var pty = Process.Start(new ProcessStartInfo("python3", "-c \"" + stoppedPty + "\"") { UseShellExecute = false, RedirectStandardInput = true }))
             using (var component = new LabelPrinterComponentWrapperFor1C())
             {
-                for (var i = 0; i < 100 && !File.Exists("COM2"); i++)
-                {
-                    Thread.Sleep(50);
-                }
+                StandInPrinter.WaitFor("COM2");
                 var device = LinkTarget("COM2");
 
                 component.SetParameter("PortNumber", 2);

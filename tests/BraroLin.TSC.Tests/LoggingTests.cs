@@ -20,7 +20,7 @@ namespace BraroLin.TSC.Tests
             aspect.OnException(args);
             aspect.OnException(args);
 
-            Assert.Equal(true, args.Exception.Data["BraroLin.TSC.WasLogged"]);
+            Assert.Equal(true, args.Exception.Data[Exceptions.Utils.WasLoggedKey]);
         }
     }
 }

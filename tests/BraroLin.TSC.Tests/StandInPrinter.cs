@@ -21,7 +21,15 @@ namespace BraroLin.TSC.Tests
         {
             File.Delete("COM1");
             _process = Process.Start(new ProcessStartInfo("python3", "tsc_printer.py 1") { UseShellExecute = false });
-            for (var i = 0; i < 100 && !File.Exists("COM1"); i++)
+            WaitFor("COM1");
+        }
+
+        /// <summary>
+        /// Waits up to five seconds for a started pty to link its port name in the working folder.
+        /// </summary>
+        public static void WaitFor(string portLink)
+        {
+            for (var i = 0; i < 100 && !File.Exists(portLink); i++)
             {
                 Thread.Sleep(50);
             }
