@@ -9,8 +9,7 @@ namespace BraroLin.TSC
 		public static bool IsValid(this Enum value)
 		{
 			var values = Enum.GetValues(value.GetType()).Cast<dynamic>();
-			bool result = (values.Aggregate((e1, e2) => e1 | e2) & (dynamic)value) == (dynamic)value;
-			return result;
+			return (values.Aggregate((e1, e2) => e1 | e2) & (dynamic)value) == (dynamic)value;
 		}
 	}
 }

@@ -73,13 +73,13 @@ namespace BraroLin.TSC.Printer
         {
             switch (baudRateParam)
             { 
-                case 0x960: 
-                case 0x12c0:
-                case 0x2580:
-                case 0x4b00: 
-                case 0x9600:
-                case 0xe100:
-                case 0x1c200:
+                case 2400:
+                case 4800:
+                case 9600:
+                case 19200:
+                case 38400:
+                case 57600:
+                case 115200:
                     return;
             }
 

@@ -70,7 +70,7 @@ namespace BraroLin.TSC.Printer
 
         void ILabelPrinter.Initialize()
         {
-            if (_NoPrinter)
+            if (NoPrinter)
             {
                 return;
             }
@@ -132,7 +132,7 @@ namespace BraroLin.TSC.Printer
         void ILabelPrinter.PrintLabels(string labelsTable, LabelsPackageStatus packageStatus)
         {
             // информация о принтере требуется: для расчета выражений TSPL (кол-во строк и информации о точках на дюйм)
-            SysInfo sysInfo = _NoPrinter ? SysInfo.Test : GetSysInfo();
+            SysInfo sysInfo = NoPrinter ? SysInfo.Test : GetSysInfo();
             Labels.Data package = GetLabelsPackage(labelsTable);
             Formatting formatting = package.GetFormatting();
             LabelTemplate template = null;
@@ -211,7 +211,7 @@ namespace BraroLin.TSC.Printer
 
         string ILabelPrinter.Test()
         {
-            SysInfo sysInfo = _NoPrinter ? SysInfo.Test : GetSysInfo();
+            SysInfo sysInfo = NoPrinter ? SysInfo.Test : GetSysInfo();
             return String.Format("Тест выполнен успешно на принтере {0} с прошивкой версии {1}.", sysInfo.Model, sysInfo.FwVersion);
         }
 
@@ -446,7 +446,7 @@ namespace BraroLin.TSC.Printer
             ReadCommSettingsByLength readCommSettingsByLength = readCommSettings as ReadCommSettingsByLength;
             ReadCommSettingsByStopByte readCommSettingsByStopByte = readCommSettings as ReadCommSettingsByStopByte;
 
-            int start = Environment.TickCount + 3000;
+            int deadline = Environment.TickCount + 3000;
             bool completed = false;
 
             do
@@ -491,7 +491,7 @@ namespace BraroLin.TSC.Printer
                         break;
                     }
                 }
-            } while (Environment.TickCount <= start);
+            } while (Environment.TickCount <= deadline);
 
             if (!completed)
             {
@@ -583,28 +583,28 @@ namespace BraroLin.TSC.Printer
 
             var answer = ReadComm(new ReadCommSettingsByLength(8));
 
-            if (answer[0] != 2)
+            if (answer[0] != (byte)PrinterAdvancedStatusPacketByte.STX)
             {
                 Singleton<LoggingService>.Instance.Log.Error(
                     GetErrorMessagePrinterAdvancedStatus(answer, PrinterAdvancedStatusPacketByte.STX, 0));
                 throw State.GetWrongAnswerError().ToException();
             }
 
-            if (answer[5] != 3)
+            if (answer[5] != (byte)PrinterAdvancedStatusPacketByte.ETX)
             {
                 Singleton<LoggingService>.Instance.Log.Error(
                     GetErrorMessagePrinterAdvancedStatus(answer, PrinterAdvancedStatusPacketByte.ETX, 5));
                 throw State.GetWrongAnswerError().ToException();
             }
 
-            if (answer[6] != 13)
+            if (answer[6] != (byte)PrinterAdvancedStatusPacketByte.CR)
             {
                 Singleton<LoggingService>.Instance.Log.Error(
                     GetErrorMessagePrinterAdvancedStatus(answer, PrinterAdvancedStatusPacketByte.CR, 6));
                 throw State.GetWrongAnswerError().ToException();
             }
 
-            if (answer[7] != 10)
+            if (answer[7] != (byte)PrinterAdvancedStatusPacketByte.LF)
             {
                 Singleton<LoggingService>.Instance.Log.Error(
                     GetErrorMessagePrinterAdvancedStatus(answer, PrinterAdvancedStatusPacketByte.LF, 7));
@@ -631,7 +631,7 @@ namespace BraroLin.TSC.Printer
 
             result.Error = PrinterAdvancedStatusError.Normal;
 
-            PrinterAdvancedStatusErrorByte3 error3 = (PrinterAdvancedStatusErrorByte3) (byte) (answer[3] & ~0x40);
+            PrinterAdvancedStatusErrorByte3 error3 = (PrinterAdvancedStatusErrorByte3) (answer[3] & ~0x40);
             if (!EnumHelpers.IsValid(error3))
             {
                 Singleton<LoggingService>.Instance.Log.Error(
@@ -655,7 +655,7 @@ namespace BraroLin.TSC.Printer
                 result.Error |= PrinterAdvancedStatusError.InsufficientMemory;
             }
 
-            PrinterAdvancedStatusErrorByte4 error4 = (PrinterAdvancedStatusErrorByte4) (byte) (answer[4] & ~0x40);
+            PrinterAdvancedStatusErrorByte4 error4 = (PrinterAdvancedStatusErrorByte4) (answer[4] & ~0x40);
             if (!EnumHelpers.IsValid(error4))
             {
                 Singleton<LoggingService>.Instance.Log.Error(
@@ -885,7 +885,7 @@ namespace BraroLin.TSC.Printer
 
         private String[] GetFiles()
         {
-            if (_NoPrinter)
+            if (NoPrinter)
             {
                 return new[]
                        {
@@ -1079,7 +1079,7 @@ namespace BraroLin.TSC.Printer
             // Сохранить TSPL в файл 
             File.WriteAllText(Path.Combine(Utils.AppDir, "output.prn"), tsplCode, TsplHelper.Encoding);
 
-            if (!_NoPrinter)
+            if (!NoPrinter)
             {
                 WriteComm(tsplCode);
             }
@@ -1102,7 +1102,7 @@ namespace BraroLin.TSC.Printer
         /// <summary>
         /// Признак того, что печать (отправка данных в COM-порт) не производится.
         /// </summary>
-        bool _NoPrinter
+        bool NoPrinter
         {
             get { return _commInitialized && (_connectionSettings.PortNumber == 0); }
         }

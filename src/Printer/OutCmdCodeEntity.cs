@@ -21,7 +21,7 @@ namespace BraroLin.TSC.Printer
 
 		public ReadCommSettings GetAnswerSettings()
 		{
-			return new ReadCommSettingsByStopByte((byte)10, (uint)_commands.Count());
+			return new ReadCommSettingsByStopByte(10, (uint)_commands.Count());
 		}
 
 		public string GetDeleteCode()

@@ -11,8 +11,7 @@ namespace BraroLin.TSC.Printer {
         public String FwVersion { get; set; }
 
         protected override IEnumerable<String> GetCommands() {
-            List<String> commands = new List<string>() { TsplHelper.GetDpiCommand(), TsplHelper.GetModelCommand(), TsplHelper.GetSerialNumberCommand(), TsplHelper.GetFwVersionCommand() };
-            return commands;
+            return new List<string>() { TsplHelper.GetDpiCommand(), TsplHelper.GetModelCommand(), TsplHelper.GetSerialNumberCommand(), TsplHelper.GetFwVersionCommand() };
         }
 
         public override void ParseAnswer(string answer) {

@@ -191,7 +191,7 @@ namespace BraroLin.TSC.Printer
 		/// </summary>
 		private void WriteComm (string data)
 		{
-			var comBuffer = Encoding.GetEncoding(1251).GetBytes(data + '\0');
+			var comBuffer = TsplHelper.Encoding.GetBytes(data + '\0');
 			const int comBufferMaxLength = 65000;
 			var ptr = 0;
 			while (comBuffer.Length - ptr > 0)

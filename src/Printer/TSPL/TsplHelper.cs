@@ -412,7 +412,7 @@ namespace BraroLin.TSC.Printer.TSPL
 
 		public static UInt16 Mm2Dots(UInt16 dpi, Decimal mm)
 		{
-			return (UInt16)Math.Round(((decimal)dpi / 25.4m) * mm);
+			return (UInt16)Math.Round((dpi / 25.4m) * mm);
 		}
 
 		private static UInt16 GetX(UInt16 dpi, PositioningFormattingRecord fr)
@@ -546,7 +546,7 @@ namespace BraroLin.TSC.Printer.TSPL
 				sb.AppendLine(GetBorder(fr, xt, yt, widtht, heightt));
 			}
 
-			UInt16 fontHeight = Mm2Dots(dpi, (((decimal)fr.FontSize / (decimal)72)) * 25.4m);
+			UInt16 fontHeight = Mm2Dots(dpi, (((decimal)fr.FontSize / 72)) * 25.4m);
 
 			if (!fr.Multiline)
 			{
@@ -554,21 +554,21 @@ namespace BraroLin.TSC.Printer.TSPL
 				{
 					if (fr.Orientation == 90) { }
 					else if (fr.Orientation == 180) yt += fontHeight;
-					else if (fr.Orientation == 270) { { xt += fontHeight; yt = yt; } }
+					else if (fr.Orientation == 270) xt += fontHeight;
 				}
 				else if (fr.Align == LabelHAlign.Center && fr.VAlign == LabelVAlign.Top)
 				{
 					if (fr.Orientation == 0) xt += (UInt16)(widtht / 2);
 					else if (fr.Orientation == 90) xt += (UInt16)((widtht - fontHeight) / 2);
 					else if (fr.Orientation == 180) { xt += (UInt16)(widtht / 2); yt += fontHeight; }
-					else if (fr.Orientation == 270) { { xt += (UInt16)((widtht + fontHeight) / 2); yt = yt; } }
+					else if (fr.Orientation == 270) xt += (UInt16)((widtht + fontHeight) / 2);
 				}
 				else if (fr.Align == LabelHAlign.Right && fr.VAlign == LabelVAlign.Top)
 				{
 					if (fr.Orientation == 0) xt += widtht;
 					else if (fr.Orientation == 90) xt += (UInt16)(widtht - fontHeight);
 					else if (fr.Orientation == 180) { xt += widtht; yt += fontHeight; }
-					else if (fr.Orientation == 270) { { xt += widtht; yt = yt; } }
+					else if (fr.Orientation == 270) xt += widtht;
 				}
 				else if (fr.Align == LabelHAlign.Left && fr.VAlign == LabelVAlign.Center)
 				{
@@ -615,10 +615,10 @@ namespace BraroLin.TSC.Printer.TSPL
 			}
 			else
 			{
-				if (fr.Orientation == 0) { xt = xt; yt = yt; }
-				else if (fr.Orientation == 90) { xt = xt; yt += heightt; { UInt16 temp = widtht; widtht = heightt; heightt = temp; } }
+				if (fr.Orientation == 0) { }
+				else if (fr.Orientation == 90) { yt += heightt; { UInt16 temp = widtht; widtht = heightt; heightt = temp; } }
 				else if (fr.Orientation == 180) { xt += widtht; yt += heightt; }
-				else if (fr.Orientation == 270) { xt += widtht; yt = yt; { UInt16 temp = widtht; widtht = heightt; heightt = temp; } }
+				else if (fr.Orientation == 270) { xt += widtht; { UInt16 temp = widtht; widtht = heightt; heightt = temp; } }
 			}
 
 			sb.AppendFormat(fr.Multiline ? "BLOCK " : "TEXT ");
@@ -1035,7 +1035,7 @@ namespace BraroLin.TSC.Printer.TSPL
 						bits1.Or(bits2).CopyTo(bmpBytes, index);
 					}
 
-					result.Append(Encoding.GetEncoding(1251).GetString(bmpBytes, y * Math.Abs(bmpData.Stride), wb));
+					result.Append(Encoding.GetString(bmpBytes, y * Math.Abs(bmpData.Stride), wb));
 				}
 			}
 

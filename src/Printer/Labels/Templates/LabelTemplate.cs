@@ -47,11 +47,9 @@ public class LabelTemplate
                 .AddElement(new TsplCodeElement(Environment.NewLine))
                 .AddElement(new TsplCodeElement(_delimiter)));
 
-            TemplateLine line;
             foreach (var record in formatting.GetFormattingRecords())
             {
-                line = TSPL.TsplHelper.GetCommand(dpi, fontFiles, record);
-                template._lines.Add(line);
+                template._lines.Add(TSPL.TsplHelper.GetCommand(dpi, fontFiles, record));
             }
 
             template._lines.Add(new TemplateLine().AddElement(new TsplCodeElement(TSPL.TsplHelper.GetTemplateFooter()))
