@@ -357,11 +357,17 @@ namespace BraroLin.TSC.Components
 					needClosePrinter = true;
 				}
 
-				var result = printer.Test();
-
-				if (needClosePrinter)
+				string result;
+				try
 				{
-					LabelPrinterRepo.Close(printer.DeviceId);
+					result = printer.Test();
+				}
+				finally
+				{
+					if (needClosePrinter)
+					{
+						LabelPrinterRepo.Close(printer.DeviceId);
+					}
 				}
 
 				return new DeviceTestResult(result, string.Empty);

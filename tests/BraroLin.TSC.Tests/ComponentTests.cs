@@ -113,17 +113,25 @@ namespace BraroLin.TSC.Tests
             return length > 0 ? Encoding.ASCII.GetString(buffer, 0, length) : null;
         }
 
+        /// <summary>
+        /// Starts a pty that answers nothing and links it as the port; setUp runs on its end s first. Ends when its input is closed.
+        /// </summary>
+        private static Process StartMutePty(string port, string setUp)
+        {
+            File.Delete(port);
+            var script = "import os,pty,sys,termios\nm,s=pty.openpty()\n" + setUp + "os.symlink(os.ttyname(s),'" + port + "')\nsys.stdin.read()";
+            var pty = Process.Start(new ProcessStartInfo("python3", "-c \"" + script + "\"") { UseShellExecute = false, RedirectStandardInput = true });
+            StandInPrinter.WaitFor(port);
+            return pty;
+        }
+
         [Fact]
         public void OpenClosesThePortAgainWhenThePrinterTakesNoData()
         {
             // COM2: a pty whose output is stopped (as after XOFF), so the first write to the opened port fails.
-            File.Delete("COM2");
-            const string stoppedPty = "import os,pty,sys,termios\nm,s=pty.openpty()\ntermios.tcflow(s,termios.TCOOFF)\n" +
-                "os.symlink(os.ttyname(s),'COM2')\nsys.stdin.read()";
-            using (var pty = Process.Start(new ProcessStartInfo("python3", "-c \"" + stoppedPty + "\"") { UseShellExecute = false, RedirectStandardInput = true }))
+            using (var pty = StartMutePty("COM2", "termios.tcflow(s,termios.TCOOFF)\n"))
             using (var component = new LabelPrinterComponentWrapperFor1C())
             {
-                StandInPrinter.WaitFor("COM2");
                 var device = LinkTarget("COM2");
 
                 component.SetParameter("PortNumber", 2);
@@ -161,6 +169,20 @@ namespace BraroLin.TSC.Tests
                 component.Open();
                 Assert.Equal(new object[] { true, TestResult, "" }, component.DeviceTest());
                 Assert.NotNull(Singleton<LabelPrinterRepository>.Instance.Get("Device@COM1"));
+            }
+
+            // COM3 takes the printer's queries and never answers them: the test fails, and the printer it opened is closed again.
+            using (var pty = StartMutePty("COM3", ""))
+            using (var component = new LabelPrinterComponentWrapperFor1C())
+            {
+                component.SetParameter("PortNumber", 3);
+                Assert.Equal(new object[] { false, "", "" }, component.DeviceTest());
+                AssertLastError(component, ErrorCode.CommunicationError);
+                Assert.Null(Singleton<LabelPrinterRepository>.Instance.Get("Device@COM3"));
+
+                pty.StandardInput.Close();
+                pty.WaitForExit();
+                File.Delete("COM3");
             }
         }
 
