@@ -230,41 +230,42 @@ namespace BraroLin.TSC.Printer.TSPL
 						UInt16 targetWidth = Mm2Dots(dpi, fr.Width);
 						UInt16 targetHeight = Mm2Dots(dpi, fr.Height);
 
-						Bitmap resized = new Bitmap(bmp, new Size(targetWidth, targetHeight));
-						Bitmap mono = ConvertTo1Bit(resized);
-
-						if (mono.PixelFormat != PixelFormat.Format1bppIndexed)
-							throw State.GetImageInvalidError("Поддерживаются только монохромные картинки").ToException();
-
-						if (mono.Palette.Entries.Length != 2)
-							throw State.GetImageInvalidError("Поддерживаются только монохромные картинки с палитрой из 2-ух цветов (черный и белый)").ToException();
-
-						if (!mono.Palette.Entries.Any(c => c.ToArgb() == Color.Black.ToArgb()) || !mono.Palette.Entries.Any(c => c.ToArgb() == Color.White.ToArgb()))
-							throw State.GetImageInvalidError("Поддерживаются только монохромные картинки с черно-белой палитрой").ToException();
-
-						Rectangle imageRect = new Rectangle(0, 0, mono.Width, mono.Height);
-
-						bmpData = mono.LockBits(imageRect, ImageLockMode.ReadWrite, mono.PixelFormat);
-
-						try
+						using (Bitmap resized = new Bitmap(bmp, new Size(targetWidth, targetHeight)))
+						using (Bitmap mono = ConvertTo1Bit(resized))
 						{
-							IntPtr ptr = bmpData.Scan0;
-							Int32 len = Math.Abs(bmpData.Stride) * bmpData.Height;
+							if (mono.PixelFormat != PixelFormat.Format1bppIndexed)
+								throw State.GetImageInvalidError("Поддерживаются только монохромные картинки").ToException();
 
-							bmpBytes = new Byte[len];
+							if (mono.Palette.Entries.Length != 2)
+								throw State.GetImageInvalidError("Поддерживаются только монохромные картинки с палитрой из 2-ух цветов (черный и белый)").ToException();
 
-							Marshal.Copy(ptr, bmpBytes, 0, len);
-						}
-						finally
-						{
-							mono.UnlockBits(bmpData);
-						}
+							if (!mono.Palette.Entries.Any(c => c.ToArgb() == Color.Black.ToArgb()) || !mono.Palette.Entries.Any(c => c.ToArgb() == Color.White.ToArgb()))
+								throw State.GetImageInvalidError("Поддерживаются только монохромные картинки с черно-белой палитрой").ToException();
 
-						if (mono.Palette.Entries[0].ToArgb() == Color.White.ToArgb())
-						{
-							for (Int32 i = 0; i < bmpBytes.Length; i++)
+							Rectangle imageRect = new Rectangle(0, 0, mono.Width, mono.Height);
+
+							bmpData = mono.LockBits(imageRect, ImageLockMode.ReadWrite, mono.PixelFormat);
+
+							try
 							{
-								bmpBytes[i] = (Byte)(~bmpBytes[i] & 0xFF);
+								IntPtr ptr = bmpData.Scan0;
+								Int32 len = Math.Abs(bmpData.Stride) * bmpData.Height;
+
+								bmpBytes = new Byte[len];
+
+								Marshal.Copy(ptr, bmpBytes, 0, len);
+							}
+							finally
+							{
+								mono.UnlockBits(bmpData);
+							}
+
+							if (mono.Palette.Entries[0].ToArgb() == Color.White.ToArgb())
+							{
+								for (Int32 i = 0; i < bmpBytes.Length; i++)
+								{
+									bmpBytes[i] = (Byte)(~bmpBytes[i] & 0xFF);
+								}
 							}
 						}
 					}
