@@ -720,7 +720,10 @@ public class LabelTemplate
 
                         #endregion
 
-                        bitmap = TSPL.TsplHelper.ConvertTo1Bit(bitmap);
+                        using (Bitmap rendered = bitmap)
+                        {
+                            bitmap = TSPL.TsplHelper.ConvertTo1Bit(rendered);
+                        }
 
                         BitmapData origDataLocked = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 
@@ -745,6 +748,8 @@ public class LabelTemplate
                                 origData[i] = (byte)~origData[i];
                             }
                         }
+
+                        bitmap.Dispose();
 
                         string cmd = "BITMAP " + String.Format("{0},{1},{2}",
                             formattingRecord_LeftCorrected,
